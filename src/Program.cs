@@ -7,20 +7,25 @@ namespace ytDownload
         public static string[] batchCommandlineArguments;
 
         public static VideoLibrary.YouTube ytdl = VideoLibrary.YouTube.Default;
-        public static String defaultDownloadPath = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "/YoutubeDownload";
+        public static String defaultDownloadPath = Environment.GetFolderPath(Environment.SpecialFolder.MyVideos, Environment.SpecialFolderOption.Create) + "/YoutubeDownload";
         public static String divider = "/-----------------------------------------------------------------";
         public static bool batchMode = false;
         static void Main(string[] args)
         {
             Console.WriteLine("Getting Configuration...");
             Console.Title = "Youtube Download";
+            ShowInfo();
+
+            batchCommandlineArguments = args;
+            GetVideoUrl();
+        }
+
+        public static void ShowInfo()
+        {
             Console.WriteLine("Default Download Location: " + defaultDownloadPath);
             Console.WriteLine("Made by: meldatix" +
                 "\nContact: meldatix#0000 (Discord) for any questions or bugs" +
                 "\n" + divider);
-
-            batchCommandlineArguments = args;
-            GetVideoUrl();
         }
 
         public static void GetVideoUrl()
@@ -36,21 +41,25 @@ namespace ytDownload
             batchMode = false;
             Console.WriteLine("Enter video URL:         (You can type -help to see list of commands)");
             String userInput = Console.ReadLine();
-            // -help and -info do nothing, so these commands still fall through and are passed to
-            // GetVideoDetails as a URL.
             if (userInput.StartsWith("-"))
             {
                 switch (userInput)
                 {
                     case "-help":
-                        break;
+                        Console.WriteLine("-help: Shows this list of commands" +
+                            "\n-info: Shows the download location and who made the program" +
+                            "\n-exit: Exits the program");
+                        GetVideoUrl();
+                        return;
 
                     case "-exit":
                         Environment.Exit(0);
                         break;
 
                     case "-info":
-                        break;
+                        ShowInfo();
+                        GetVideoUrl();
+                        return;
                 }
             }
             GetVideoDetails(userInput);
