@@ -18,7 +18,7 @@ namespace ytDownload.Tests
         {
             File.WriteAllText(served + "/a1.json", "{\"title\": \"Live/Now\", \"author\": \"Chan\", \"lengthSeconds\": 3725, \"resolution\": 720, \"fps\": 60}");
             File.WriteAllBytes(served + "/a1.mp4", new byte[] { 0, 1, 2 });
-            server = Process.Start(new ProcessStartInfo("python3", "-u -m http.server 0 --bind 127.0.0.1 --directory " + served)
+            server = Process.Start(new ProcessStartInfo("python3", "-u -m http.server 0 --bind 127.0.0.1 --directory \"" + served + "\"")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
@@ -35,7 +35,7 @@ namespace ytDownload.Tests
 
         (int, string) Run(string input, string args = "")
         {
-            var info = new ProcessStartInfo("dotnet", AppContext.BaseDirectory + "ytDownload.dll " + args)
+            var info = new ProcessStartInfo("dotnet", "\"" + AppContext.BaseDirectory + "ytDownload.dll\" " + args)
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true
