@@ -40,7 +40,7 @@ namespace ytDownload
             }
             batchMode = false;
             Console.WriteLine("Enter video URL:         (You can type -help to see list of commands)");
-            String userInput = Console.ReadLine();
+            String userInput = Console.ReadLine() ?? "-exit";
             if (userInput.StartsWith("-"))
             {
                 switch (userInput)
@@ -72,10 +72,25 @@ namespace ytDownload
 
             // GetVideo returns one stream of the video; the title, resolution, FPS and bytes shown
             // and saved all come from that one stream.
-            var video = ytdl.GetVideo(url);
-            // LengthSeconds is nullable and .Value throws when the length is missing. Example:
-            // 3725 seconds prints as 01:02:05.
-            var time = TimeSpan.FromSeconds(video.Info.LengthSeconds.Value);
+            VideoLibrary.YouTubeVideo video;
+            try
+            {
+                video = ytdl.GetVideo(url);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("VIDEO NOT FOUND: " + e.Message +
+                    "\n" + divider);
+                if (batchMode)
+                {
+                    Environment.Exit(1);
+                }
+                GetVideoUrl();
+                return;
+            }
+            // A missing length (a live stream) shows as 00:00:00. Example: 3725 seconds prints
+            // as 01:02:05.
+            var time = TimeSpan.FromSeconds(video.Info.LengthSeconds ?? 0);
 
             Console.WriteLine("VIDEO FOUND" +
                 "\n" + divider);
@@ -90,8 +105,8 @@ namespace ytDownload
                 "\nDOWNLOAD? (Y/N)");
 
             String panswer = Console.ReadLine();
-            // Only a lowercase "y" confirms. "Y" or anything else counts as no.
-            if (panswer == "y")
+            // "y" or "Y" confirms. Anything else counts as no.
+            if (panswer?.Trim().ToLower() == "y")
             {
                 DownloadVideo(video);
             }
@@ -119,9 +134,9 @@ namespace ytDownload
             Console.WriteLine("Select format to download video in: mp3, mp4 (default)");
             string format = Console.ReadLine();
             string filename = ToFileName(video.Title);
-            // Any other answer adds no extension. mp3 only changes the extension, because the
-            // bytes written are the same either way.
-            switch (format)
+            // Case and spaces are ignored; any other answer adds no extension. mp3 only changes the
+            // extension, because the bytes written are the same either way.
+            switch (format?.Trim().ToLower())
             {
                 case "mp3":
                     filename += ".mp3";

@@ -18,6 +18,7 @@ namespace ytDownload.Tests
         {
             File.WriteAllText(served + "/a1.json", "{\"title\": \"Live/Now\", \"author\": \"Chan\", \"lengthSeconds\": 3725, \"resolution\": 720, \"fps\": 60}");
             File.WriteAllBytes(served + "/a1.mp4", new byte[] { 0, 1, 2 });
+            File.WriteAllText(served + "/a2.json", "{\"title\": \"Live\"}");
             server = Process.Start(new ProcessStartInfo("python3", "-u -m http.server 0 --bind 127.0.0.1 --directory \"" + served + "\"")
             {
                 RedirectStandardOutput = true,
@@ -57,15 +58,16 @@ namespace ytDownload.Tests
         [Fact]
         public void InteractiveSavesMp4ThenAbortsThenExits()
         {
-            var (code, output) = Run("https://www.youtube.com/watch?v=a1\ny\n\nhttps://youtu.be/a1\nn\n-exit\n");
+            var (code, output) = Run("https://youtu.be/a3\nhttps://www.youtube.com/watch?v=a1\nY\n\nhttps://youtu.be/a2\nn\n-exit\n");
 
             Assert.Equal(0, code);
-            Assert.Contains("VIDEO FOUND", output);
+            Assert.Contains("VIDEO NOT FOUND", output);
+            Assert.Contains("Duration: 00:00:00", output);
             Assert.Contains("Title: Live/Now\nChannel: Chan\nDuration: 01:02:05\nResolution: 720 60 FPS\nFilename: Live/Now.mp4", output);
             Assert.Equal(new byte[] { 0, 1, 2 }, Saved("Live_Now.mp4"));
             Assert.Contains("DOWNLOAD ABORTED", output);
             Assert.Single(Directory.GetFiles(home + "/Videos/YoutubeDownload"));
-            Assert.Equal(3, Prompts(output));
+            Assert.Equal(4, Prompts(output));
         }
 
         [Fact]
