@@ -88,8 +88,8 @@ namespace ytDownload
                 GetVideoUrl();
                 return;
             }
-            // A missing length (a live stream) shows as 00:00:00. Example: 3725 seconds prints
-            // as 01:02:05.
+            // LengthSeconds is nullable; a missing length (a live stream) shows as 00:00:00. Example:
+            // 3725 seconds prints as 01:02:05.
             var time = TimeSpan.FromSeconds(video.Info.LengthSeconds ?? 0);
 
             Console.WriteLine("VIDEO FOUND" +
@@ -134,8 +134,8 @@ namespace ytDownload
             Console.WriteLine("Select format to download video in: mp3, mp4 (default)");
             string format = Console.ReadLine();
             string filename = ToFileName(video.Title);
-            // Case and spaces are ignored; any other answer adds no extension. mp3 only changes the
-            // extension, because the bytes written are the same either way.
+            // Any other answer adds no extension. mp3 only changes the extension, because the
+            // bytes written are the same either way.
             switch (format?.Trim().ToLower())
             {
                 case "mp3":
