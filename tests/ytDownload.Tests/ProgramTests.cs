@@ -61,6 +61,7 @@ namespace ytDownload.Tests
             var (code, output) = Run("https://youtu.be/a3\nhttps://www.youtube.com/watch?v=a1\nY\n\nhttps://youtu.be/a2\nn\n-exit\n");
 
             Assert.Equal(0, code);
+            Assert.Contains("VIDEO FOUND", output);
             Assert.Contains("VIDEO NOT FOUND", output);
             Assert.Contains("Duration: 00:00:00", output);
             Assert.Contains("Title: Live/Now\nChannel: Chan\nDuration: 01:02:05\nResolution: 720 60 FPS\nFilename: Live/Now.mp4", output);
