@@ -104,9 +104,9 @@ namespace ytDownload
             Console.WriteLine(divider +
                 "\nDOWNLOAD? (Y/N)");
 
-            String panswer = Console.ReadLine();
+            String answer = Console.ReadLine();
             // "y" or "Y" confirms. Anything else counts as no.
-            if (panswer?.Trim().ToLower() == "y")
+            if (answer?.Trim().ToLower() == "y")
             {
                 DownloadVideo(video);
             }
