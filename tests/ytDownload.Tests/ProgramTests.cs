@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ytDownload.Tests
 {
-    // Runs the built program as a child process against a python3 http.server holding one video.
+    // Runs the built program as a child process against a python3 http.server holding the test videos.
     public class ProgramTests : IDisposable
     {
         readonly string home = Directory.CreateTempSubdirectory().FullName;
